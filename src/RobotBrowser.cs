@@ -1,0 +1,462 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace BrowserKit
+{
+    [Serializable]
+    public partial class RobotBrowser:MarshalByRefObject,IDisposable 
+    {
+        /// <summary>
+        /// This holds the address of the native MainFrame. Every member casts it back to a pointer
+        /// on each call, and a zero value is seen as null.
+        /// </summary>
+        IntPtr _apiInstance;
+
+        private string tempStr;
+        private string name;
+
+        private string keycode;
+        public RobotBrowser()
+        {
+        }
+
+        private void kt()
+        {
+        }
+
+        unsafe public string GetHtml()
+        {
+            try
+            {
+                Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+                // When no native frame is attached, this returns an empty string instead of
+                // calling into native code.
+                if (fff == null)
+                {
+                    return "";
+                }
+
+                // new string(char*) copies the native characters up to the first zero terminator,
+                // so the result stays valid after the native buffer changes.
+                return new string(NativeMethods.RobotGetHtml(fff));
+            }
+            catch (Exception )
+            {
+            }
+
+            // This is reached only when the native call throws. Callers can therefore tell a
+            // failure (null) from a missing frame ("").
+            return null;
+        }
+
+        unsafe public void SetURL(string url)
+        {
+            try
+            {
+                Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+                // StringToHGlobalAnsi makes an unmanaged, zero-terminated copy that the garbage
+                // collector does not track. It has to be released with FreeHGlobal after the
+                // native call, as the next lines do. A null url gives a zero pointer.
+                sbyte* _url = (sbyte*)Marshal.StringToHGlobalAnsi(url);
+
+                NativeMethods.RobotSetURL(fff,_url);
+
+                // The sbyte pointer is wrapped back into an IntPtr because FreeHGlobal accepts
+                // only that type.
+                IntPtr id = new IntPtr(_url);
+
+                Marshal.FreeHGlobal(id);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        unsafe public bool ClickElementById(string id)
+        {
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            // A missing frame reports false, the same result as a click that found no element.
+            if (mainFrame == null)
+            {
+                return false;
+            }
+
+            sbyte* _id = (sbyte*)Marshal.StringToHGlobalAnsi(id);
+
+            bool value =NativeMethods.RobotClickElementById(mainFrame, _id);
+
+            IntPtr _id1 = new IntPtr(_id);
+
+            Marshal.FreeHGlobal(_id1);
+
+            return value;
+        }
+
+        unsafe public bool ClickElementsByClass(string className)
+        {
+
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            if (mainFrame == null)
+            {
+                return false;
+            }
+
+            sbyte* _className = (sbyte*)Marshal.StringToHGlobalAnsi(className);
+
+            bool value= NativeMethods.ClickElementsByClass(mainFrame, _className);
+
+            IntPtr _className1 = new IntPtr(_className);
+
+            Marshal.FreeHGlobal(_className1);
+
+            return value;
+
+
+        }
+
+        /// <summary>
+        /// The native side writes the position through x and y, so both must point to writable ints
+        /// for the whole call.
+        /// </summary>
+        unsafe public void GetCursorPosition(int* x, int* y)
+        {
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            NativeMethods.GetCursorPosition(mainFrame,x,y);
+        }
+
+        unsafe public void SetCursorPosition(int x, int y)
+        {
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            NativeMethods.SetCursorPosition(mainFrame, x, y);
+        }
+
+        unsafe public void SetElementTextById(string id, string text)
+        {
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            // Both strings are allocated before the call and both are freed after it. Each
+            // allocation is paired with its own FreeHGlobal.
+            sbyte* _id1 = (sbyte*)Marshal.StringToHGlobalAnsi(id);
+
+            sbyte* _text1 = (sbyte*)Marshal.StringToHGlobalAnsi(text);
+
+            NativeMethods.SetElementTextById(mainFrame, _id1,_text1);
+
+            IntPtr _id2 = new IntPtr(_id1);
+
+            Marshal.FreeHGlobal(_id2);
+
+            IntPtr _text2 = new IntPtr(_text1);
+
+            Marshal.FreeHGlobal(_text2);
+        }
+
+        unsafe public bool ClickElementByName(string id)
+        {
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            if (mainFrame == null)
+            {
+                return false;
+            }
+
+            sbyte* _id = (sbyte*)Marshal.StringToHGlobalAnsi(id);
+
+            bool value = NativeMethods.ClickElementByName(mainFrame, _id);
+
+            IntPtr _id1 = new IntPtr(_id);
+
+            Marshal.FreeHGlobal(_id1);
+
+            return value;
+        }
+
+
+        unsafe public bool ClickElementByText(string id)
+        {
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            if (mainFrame == null)
+            {
+                return false;
+            }
+
+            sbyte* _id = (sbyte*)Marshal.StringToHGlobalAnsi(id);
+
+            // mbstowcs needs a wide-character buffer with one extra slot for the terminator. For
+            // "abc", _len is 4 and the buffer is 4 * sizeof(char) = 8 bytes, enough for three
+            // UTF-16 units plus the closing zero.
+            int _len = (id == null ? 0 : id.Length) + 1;
+
+            char* _cc = (char*)NativeMethods.malloc((uint)(_len * sizeof(char)));
+
+            // The text goes through an ANSI copy first and is then widened, because
+            // ClickElementByText takes a wide string while the other element calls take ANSI.
+            NativeMethods.mbstowcs(_cc, _id, (uint)_len);
+
+            bool value = NativeMethods.ClickElementByText(mainFrame, _cc);
+
+            // Both buffers are released only after the native call has returned, because the
+            // native side reads them during the call.
+            NativeMethods.free(_cc);
+
+            IntPtr _id1 = new IntPtr(_id);
+
+            Marshal.FreeHGlobal(_id1);
+            
+
+            return value;
+        }
+
+
+        unsafe public bool ClickElementByPoint(int x,int y)
+        {
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            return NativeMethods.ClickElementByPoint(mainFrame, x, y);
+        }
+
+        unsafe public bool Click()
+        {
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            return NativeMethods.Click(mainFrame);
+        }
+
+        unsafe public string GetTitle()
+        {
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            if (mainFrame == null)
+            {
+                return "";
+            }
+ 
+            // The title is copied into a managed string. A missing frame yields "" rather than
+            // null.
+            return new string(NativeMethods.GetTitle(mainFrame));
+
+        }
+
+        unsafe public void SetEnableScript(bool val)
+        {
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            NativeMethods.SetEnableScript(mainFrame, val);
+        }
+
+        unsafe public void SetEnableImage(bool val)
+        {
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            NativeMethods.SetEnableImage(mainFrame, val);
+        }
+
+        unsafe public void SetEnableCSS(bool val)
+        {
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            NativeMethods.SetEnableCSS(mainFrame, val);
+        }
+
+        unsafe public void SetEnableDefaultToolTip(bool val)
+        {
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            NativeMethods.SetEnableDefaultToolTip(mainFrame, val);
+        }
+
+        unsafe public void SetEnableBackForward(bool val)
+        {
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            NativeMethods.SetEnableBackForward(mainFrame, val);
+        }
+
+        unsafe public void SetUserAgent(string url)
+        {
+            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            sbyte* _url = (sbyte*)Marshal.StringToHGlobalAnsi(url);
+
+            NativeMethods.SetUserAgent(fff, _url);
+
+            IntPtr id = new IntPtr(_url);
+
+            Marshal.FreeHGlobal(id);
+        }
+
+        unsafe public void SetEnableImageUrl(string str)
+        {
+            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            sbyte* _url = (sbyte*)Marshal.StringToHGlobalAnsi(str);
+
+            NativeMethods.SetEnableImageUrl(fff, _url);
+
+            IntPtr id = new IntPtr(_url);
+
+            Marshal.FreeHGlobal(id);
+        }
+
+        unsafe public void SetSoftInfo(string info)
+        {
+            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            sbyte* _info = (sbyte*)Marshal.StringToHGlobalAnsi(info);
+
+            NativeMethods.SetSoftInfo(fff,_info);
+
+            IntPtr id = new IntPtr(_info);
+
+            Marshal.FreeHGlobal(id);
+        }
+
+        /// <summary>
+        /// The value is handed unchanged to the native page timeout, in seconds.
+        /// </summary>
+        unsafe public void SetPageTimeoutSeconds(int x)
+        {
+            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            NativeMethods.SetPageTimeoutSeconds(fff, x);
+        }
+
+        /// <summary>
+        /// This returns false when no frame exists, so polling loops keep waiting instead of
+        /// failing.
+        /// </summary>
+        unsafe public bool LoadFinished()
+        {
+            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            if (fff == null)
+            {
+                return false;
+            }
+
+            return NativeMethods.LoadFinished(fff);
+        }
+
+        unsafe public void DisplayStadu(bool std)
+        {
+            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            NativeMethods.RobotSetStadu(fff,std);
+        }
+
+        unsafe public void Close()
+        {
+            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            NativeMethods.Close(fff);
+        }
+
+        unsafe public bool CanGoBack(int count)
+        {
+            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            // The count is cast to uint unchecked, so a negative count reaches native code as a
+            // large value. For example, -1 becomes 4294967295.
+            return NativeMethods.CanGoBack(fff, (uint)count);
+        }
+
+        unsafe public bool GoBack()
+        {
+            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            return NativeMethods.GoBack(fff);
+        }
+
+        unsafe public bool CanGoForward(int count)
+        {
+            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            return NativeMethods.CanGoForward(fff, (uint)count);
+        }
+
+        unsafe public bool GoForward()
+        {
+            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            return NativeMethods.GoForward(fff);
+        }
+
+        unsafe public void Refresh()
+        {
+            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            NativeMethods.Refresh(fff);
+        }
+
+        unsafe public void CancelLoad()
+        {
+            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            NativeMethods.CancelLoad(fff);
+        }
+
+        unsafe public void DeleteFrame()
+        {
+            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            // This calls the same native Close as Close(), so both methods have the same effect on
+            // the frame.
+            NativeMethods.Close(fff);
+        }
+
+        unsafe public void OnFinalMessage()
+        {
+
+            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            NativeMethods.OnFinalMessage(fff);
+        }
+
+
+        public void InitializeWorkingSpace(string url)
+        {
+
+            // All setup with the starting address is handed to RobotInit, which must run before
+            // any other member uses _apiInstance.
+            RobotInit(url);
+        }
+
+        unsafe public void ShowWindow(bool show)
+        {
+            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+
+            if (show)
+            {
+                // 5 and 0 are the Win32 ShowWindow commands SW_SHOW and SW_HIDE. They apply to the
+                // HWND owned by the native window base.
+                NativeMethods.ShowWindow(NativeMethods.WindowImplBase_getHWND(fff), 5);
+            }
+            else
+            {
+                NativeMethods.ShowWindow(NativeMethods.WindowImplBase_getHWND(fff), 0);
+            }
+        }
+
+
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)]bool t)
+        {
+        }
+        // 摘要:
+        //     执行与释放或重置非托管资源关联的应用程序定义的任务。
+        public void Dispose()
+        {
+            // Dispose(true) marks a call made from code rather than from a finalizer.
+            Dispose(true);
+            // Once disposal has run, the finalizer is skipped so cleanup does not happen twice.
+            GC.SuppressFinalize(this);
+        }
+
+    }
+}
