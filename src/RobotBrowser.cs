@@ -71,6 +71,7 @@ namespace BrowserKit
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
