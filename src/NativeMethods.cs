@@ -6,7 +6,7 @@ namespace BrowserKit
 {
     /// <summary>
     /// The calls into the native browser core ("RobotCore") and Windows' user32, as shared/native-api.md
-    /// fixes them. malloc, free and mbstowcs are written here on Marshal, with 16-bit wide characters.
+    /// fixes them. malloc and free are written here on Marshal.
     /// </summary>
     unsafe static class NativeMethods
     {
@@ -55,23 +55,6 @@ namespace BrowserKit
         public static void free(void* p)
         {
             Marshal.FreeHGlobal(new IntPtr(p));
-        }
-
-        /// <summary>
-        /// Widens the ANSI text src into dest, at most n 16-bit units with the closing zero.
-        /// </summary>
-        public static void mbstowcs(char* dest, sbyte* src, uint n)
-        {
-            string s = Marshal.PtrToStringAnsi(new IntPtr(src));
-            int i = 0;
-            for (; i < s.Length && i < n; i++)
-            {
-                dest[i] = s[i];
-            }
-            if (i < n)
-            {
-                dest[i] = '\0';
-            }
         }
     }
 }

@@ -188,29 +188,22 @@ namespace BrowserKit
                 return false;
             }
 
-            sbyte* _id = (sbyte*)Marshal.StringToHGlobalAnsi(id);
-
-            // mbstowcs needs a wide-character buffer with one extra slot for the terminator. For
+            // The wide-character buffer needs one extra slot for the terminator. For
             // "abc", _len is 4 and the buffer is 4 * sizeof(char) = 8 bytes, enough for three
             // UTF-16 units plus the closing zero.
             int _len = (id == null ? 0 : id.Length) + 1;
 
             char* _cc = (char*)NativeMethods.malloc((uint)(_len * sizeof(char)));
 
-            // The text goes through an ANSI copy first and is then widened, because
-            // ClickElementByText takes a wide string while the other element calls take ANSI.
-            NativeMethods.mbstowcs(_cc, _id, (uint)_len);
+            // The UTF-16 text is copied as it is, because ClickElementByText takes a wide string
+            // while the other element calls take ANSI: no ANSI copy, which would lose characters.
+            (id + "\0").CopyTo(new Span<char>(_cc, _len));
 
             bool value = NativeMethods.ClickElementByText(mainFrame, _cc);
 
-            // Both buffers are released only after the native call has returned, because the
-            // native side reads them during the call.
+            // The buffer is released only after the native call has returned, because the
+            // native side reads it during the call.
             NativeMethods.free(_cc);
-
-            IntPtr _id1 = new IntPtr(_id);
-
-            Marshal.FreeHGlobal(_id1);
-            
 
             return value;
         }
