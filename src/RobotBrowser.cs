@@ -28,18 +28,18 @@ namespace BrowserKit
         {
             try
             {
-                Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+                Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
                 // When no native frame is attached, this returns an empty string instead of
                 // calling into native code.
-                if (fff == null)
+                if (mainFrame == null)
                 {
                     return "";
                 }
 
                 // new string(char*) copies the native characters up to the first zero terminator,
                 // so the result stays valid after the native buffer changes.
-                return new string(NativeMethods.RobotGetHtml(fff));
+                return new string(NativeMethods.RobotGetHtml(mainFrame));
             }
             catch (Exception )
             {
@@ -54,14 +54,14 @@ namespace BrowserKit
         {
             try
             {
-                Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+                Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
                 // StringToHGlobalAnsi makes an unmanaged, zero-terminated copy that the garbage
                 // collector does not track. It has to be released with FreeHGlobal after the
                 // native call, as the next lines do. A null url gives a zero pointer.
                 sbyte* _url = (sbyte*)Marshal.StringToHGlobalAnsi(url);
 
-                NativeMethods.RobotSetURL(fff,_url);
+                NativeMethods.RobotSetURL(mainFrame,_url);
 
                 // The sbyte pointer is wrapped back into an IntPtr because FreeHGlobal accepts
                 // only that type.
@@ -275,11 +275,11 @@ namespace BrowserKit
 
         unsafe public void SetUserAgent(string url)
         {
-            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
             sbyte* _url = (sbyte*)Marshal.StringToHGlobalAnsi(url);
 
-            NativeMethods.SetUserAgent(fff, _url);
+            NativeMethods.SetUserAgent(mainFrame, _url);
 
             IntPtr id = new IntPtr(_url);
 
@@ -288,11 +288,11 @@ namespace BrowserKit
 
         unsafe public void SetEnableImageUrl(string str)
         {
-            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
             sbyte* _url = (sbyte*)Marshal.StringToHGlobalAnsi(str);
 
-            NativeMethods.SetEnableImageUrl(fff, _url);
+            NativeMethods.SetEnableImageUrl(mainFrame, _url);
 
             IntPtr id = new IntPtr(_url);
 
@@ -301,11 +301,11 @@ namespace BrowserKit
 
         unsafe public void SetSoftInfo(string info)
         {
-            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
             sbyte* _info = (sbyte*)Marshal.StringToHGlobalAnsi(info);
 
-            NativeMethods.SetSoftInfo(fff,_info);
+            NativeMethods.SetSoftInfo(mainFrame,_info);
 
             IntPtr id = new IntPtr(_info);
 
@@ -317,9 +317,9 @@ namespace BrowserKit
         /// </summary>
         unsafe public void SetPageTimeoutSeconds(int x)
         {
-            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
-            NativeMethods.SetPageTimeoutSeconds(fff, x);
+            NativeMethods.SetPageTimeoutSeconds(mainFrame, x);
         }
 
         /// <summary>
@@ -328,89 +328,89 @@ namespace BrowserKit
         /// </summary>
         unsafe public bool LoadFinished()
         {
-            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
-            if (fff == null)
+            if (mainFrame == null)
             {
                 return false;
             }
 
-            return NativeMethods.LoadFinished(fff);
+            return NativeMethods.LoadFinished(mainFrame);
         }
 
         unsafe public void DisplayStadu(bool std)
         {
-            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
-            NativeMethods.RobotSetStadu(fff,std);
+            NativeMethods.RobotSetStadu(mainFrame,std);
         }
 
         unsafe public void Close()
         {
-            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
-            NativeMethods.Close(fff);
+            NativeMethods.Close(mainFrame);
         }
 
         unsafe public bool CanGoBack(int count)
         {
-            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
             // The count is cast to uint unchecked, so a negative count reaches native code as a
             // large value. For example, -1 becomes 4294967295.
-            return NativeMethods.CanGoBack(fff, (uint)count);
+            return NativeMethods.CanGoBack(mainFrame, (uint)count);
         }
 
         unsafe public bool GoBack()
         {
-            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
-            return NativeMethods.GoBack(fff);
+            return NativeMethods.GoBack(mainFrame);
         }
 
         unsafe public bool CanGoForward(int count)
         {
-            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
-            return NativeMethods.CanGoForward(fff, (uint)count);
+            return NativeMethods.CanGoForward(mainFrame, (uint)count);
         }
 
         unsafe public bool GoForward()
         {
-            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
-            return NativeMethods.GoForward(fff);
+            return NativeMethods.GoForward(mainFrame);
         }
 
         unsafe public void Refresh()
         {
-            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
-            NativeMethods.Refresh(fff);
+            NativeMethods.Refresh(mainFrame);
         }
 
         unsafe public void CancelLoad()
         {
-            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
-            NativeMethods.CancelLoad(fff);
+            NativeMethods.CancelLoad(mainFrame);
         }
 
         unsafe public void DeleteFrame()
         {
-            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
             // This calls the same native Close as Close(), so both methods have the same effect on
             // the frame.
-            NativeMethods.Close(fff);
+            NativeMethods.Close(mainFrame);
         }
 
         unsafe public void OnFinalMessage()
         {
 
-            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
-            NativeMethods.OnFinalMessage(fff);
+            NativeMethods.OnFinalMessage(mainFrame);
         }
 
 
@@ -424,17 +424,17 @@ namespace BrowserKit
 
         unsafe public void ShowWindow(bool show)
         {
-            Sylatro.Interface.Core.MainFrame* fff = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
+            Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
             if (show)
             {
                 // 5 and 0 are the Win32 ShowWindow commands SW_SHOW and SW_HIDE. They apply to the
                 // HWND owned by the native window base.
-                NativeMethods.ShowWindow(NativeMethods.WindowImplBase_getHWND(fff), 5);
+                NativeMethods.ShowWindow(NativeMethods.WindowImplBase_getHWND(mainFrame), 5);
             }
             else
             {
-                NativeMethods.ShowWindow(NativeMethods.WindowImplBase_getHWND(fff), 0);
+                NativeMethods.ShowWindow(NativeMethods.WindowImplBase_getHWND(mainFrame), 0);
             }
         }
 
