@@ -63,11 +63,7 @@ namespace BrowserKit
 
                 NativeMethods.RobotSetURL(mainFrame,_url);
 
-                // The sbyte pointer is wrapped back into an IntPtr because FreeHGlobal accepts
-                // only that type.
-                IntPtr id = new IntPtr(_url);
-
-                Marshal.FreeHGlobal(id);
+                Marshal.FreeHGlobal(new IntPtr(_url));
             }
             catch (Exception)
             {
@@ -89,9 +85,7 @@ namespace BrowserKit
 
             bool value =NativeMethods.RobotClickElementById(mainFrame, _id);
 
-            IntPtr _id1 = new IntPtr(_id);
-
-            Marshal.FreeHGlobal(_id1);
+            Marshal.FreeHGlobal(new IntPtr(_id));
 
             return value;
         }
@@ -110,9 +104,7 @@ namespace BrowserKit
 
             bool value= NativeMethods.ClickElementsByClass(mainFrame, _className);
 
-            IntPtr _className1 = new IntPtr(_className);
-
-            Marshal.FreeHGlobal(_className1);
+            Marshal.FreeHGlobal(new IntPtr(_className));
 
             return value;
 
@@ -149,13 +141,9 @@ namespace BrowserKit
 
             NativeMethods.SetElementTextById(mainFrame, _id1,_text1);
 
-            IntPtr _id2 = new IntPtr(_id1);
+            Marshal.FreeHGlobal(new IntPtr(_id1));
 
-            Marshal.FreeHGlobal(_id2);
-
-            IntPtr _text2 = new IntPtr(_text1);
-
-            Marshal.FreeHGlobal(_text2);
+            Marshal.FreeHGlobal(new IntPtr(_text1));
         }
 
         unsafe public bool ClickElementByName(string id)
@@ -171,9 +159,7 @@ namespace BrowserKit
 
             bool value = NativeMethods.ClickElementByName(mainFrame, _id);
 
-            IntPtr _id1 = new IntPtr(_id);
-
-            Marshal.FreeHGlobal(_id1);
+            Marshal.FreeHGlobal(new IntPtr(_id));
 
             return value;
         }
@@ -281,9 +267,7 @@ namespace BrowserKit
 
             NativeMethods.SetUserAgent(mainFrame, _url);
 
-            IntPtr id = new IntPtr(_url);
-
-            Marshal.FreeHGlobal(id);
+            Marshal.FreeHGlobal(new IntPtr(_url));
         }
 
         unsafe public void SetEnableImageUrl(string str)
@@ -294,9 +278,7 @@ namespace BrowserKit
 
             NativeMethods.SetEnableImageUrl(mainFrame, _url);
 
-            IntPtr id = new IntPtr(_url);
-
-            Marshal.FreeHGlobal(id);
+            Marshal.FreeHGlobal(new IntPtr(_url));
         }
 
         unsafe public void SetSoftInfo(string info)
@@ -307,9 +289,7 @@ namespace BrowserKit
 
             NativeMethods.SetSoftInfo(mainFrame,_info);
 
-            IntPtr id = new IntPtr(_info);
-
-            Marshal.FreeHGlobal(id);
+            Marshal.FreeHGlobal(new IntPtr(_info));
         }
 
         /// <summary>
