@@ -135,18 +135,18 @@ namespace BrowserKit
 
             // Both strings are allocated before the call and both are freed after it. Each
             // allocation is paired with its own FreeHGlobal.
-            sbyte* _id1 = (sbyte*)Marshal.StringToHGlobalAnsi(id);
+            sbyte* _id = (sbyte*)Marshal.StringToHGlobalAnsi(id);
 
-            sbyte* _text1 = (sbyte*)Marshal.StringToHGlobalAnsi(text);
+            sbyte* _text = (sbyte*)Marshal.StringToHGlobalAnsi(text);
 
-            NativeMethods.SetElementTextById(mainFrame, _id1,_text1);
+            NativeMethods.SetElementTextById(mainFrame, _id,_text);
 
-            Marshal.FreeHGlobal(new IntPtr(_id1));
+            Marshal.FreeHGlobal(new IntPtr(_id));
 
-            Marshal.FreeHGlobal(new IntPtr(_text1));
+            Marshal.FreeHGlobal(new IntPtr(_text));
         }
 
-        unsafe public bool ClickElementByName(string id)
+        unsafe public bool ClickElementByName(string name)
         {
             Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
@@ -155,17 +155,17 @@ namespace BrowserKit
                 return false;
             }
 
-            sbyte* _id = (sbyte*)Marshal.StringToHGlobalAnsi(id);
+            sbyte* _name = (sbyte*)Marshal.StringToHGlobalAnsi(name);
 
-            bool value = NativeMethods.ClickElementByName(mainFrame, _id);
+            bool value = NativeMethods.ClickElementByName(mainFrame, _name);
 
-            Marshal.FreeHGlobal(new IntPtr(_id));
+            Marshal.FreeHGlobal(new IntPtr(_name));
 
             return value;
         }
 
 
-        unsafe public bool ClickElementByText(string id)
+        unsafe public bool ClickElementByText(string text)
         {
             Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
@@ -177,19 +177,19 @@ namespace BrowserKit
             // The wide-character buffer needs one extra slot for the terminator. For
             // "abc", _len is 4 and the buffer is 4 * sizeof(char) = 8 bytes, enough for three
             // UTF-16 units plus the closing zero.
-            int _len = (id == null ? 0 : id.Length) + 1;
+            int _len = (text == null ? 0 : text.Length) + 1;
 
-            char* _cc = (char*)NativeMethods.malloc((uint)(_len * sizeof(char)));
+            char* _text = (char*)NativeMethods.malloc((uint)(_len * sizeof(char)));
 
             // The UTF-16 text is copied as it is, because ClickElementByText takes a wide string
             // while the other element calls take ANSI: no ANSI copy, which would lose characters.
-            (id + "\0").CopyTo(new Span<char>(_cc, _len));
+            (text + "\0").CopyTo(new Span<char>(_text, _len));
 
-            bool value = NativeMethods.ClickElementByText(mainFrame, _cc);
+            bool value = NativeMethods.ClickElementByText(mainFrame, _text);
 
             // The buffer is released only after the native call has returned, because the
             // native side reads it during the call.
-            NativeMethods.free(_cc);
+            NativeMethods.free(_text);
 
             return value;
         }
@@ -259,15 +259,15 @@ namespace BrowserKit
             NativeMethods.SetEnableBackForward(mainFrame, val);
         }
 
-        unsafe public void SetUserAgent(string url)
+        unsafe public void SetUserAgent(string userAgent)
         {
             Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
-            sbyte* _url = (sbyte*)Marshal.StringToHGlobalAnsi(url);
+            sbyte* _userAgent = (sbyte*)Marshal.StringToHGlobalAnsi(userAgent);
 
-            NativeMethods.SetUserAgent(mainFrame, _url);
+            NativeMethods.SetUserAgent(mainFrame, _userAgent);
 
-            Marshal.FreeHGlobal(new IntPtr(_url));
+            Marshal.FreeHGlobal(new IntPtr(_userAgent));
         }
 
         unsafe public void SetEnableImageUrl(string str)
@@ -295,11 +295,11 @@ namespace BrowserKit
         /// <summary>
         /// The value is handed unchanged to the native page timeout, in seconds.
         /// </summary>
-        unsafe public void SetPageTimeoutSeconds(int x)
+        unsafe public void SetPageTimeoutSeconds(int seconds)
         {
             Sylatro.Interface.Core.MainFrame* mainFrame = (Sylatro.Interface.Core.MainFrame*)(_apiInstance.ToPointer());
 
-            NativeMethods.SetPageTimeoutSeconds(mainFrame, x);
+            NativeMethods.SetPageTimeoutSeconds(mainFrame, seconds);
         }
 
         /// <summary>
