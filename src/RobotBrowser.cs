@@ -419,7 +419,7 @@ namespace BrowserKit
         }
 
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)]bool t)
+        protected virtual void Dispose(bool disposing)
         {
         }
         // 摘要:
